@@ -1,0 +1,7 @@
+using PAProgramAccess;
+
+namespace MessageHandlers
+{
+    //Called when the power scheme changes
+    public delegate void PowerSchemeEvent(PowerScheme newPersonality);
+}

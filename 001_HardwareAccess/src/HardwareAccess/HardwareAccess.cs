@@ -454,7 +454,7 @@ namespace HardwareAccess
                 return "batteryPowerInformation=null";
             }
             string ret = "";
-            bpi.ForEach(b => ret += String.Format("Capacity={0} ConsumptionRate={1} FullCapacity={2} Level={3} Online={4}\n", bpi.Capacity, b.ConsumptionRate, b.FullCapacity,
+            bpi.ForEach(b => ret += String.Format("Capacity={0} ConsumptionRate={1} FullCapacity={2} Level={3} Online={4}\n", b.Capacity, b.ConsumptionRate, b.FullCapacity,
                 b.Level, b.Online));
             return ret;
         }

@@ -96,4 +96,57 @@ namespace SyreZa
             return pi.Value;
         }
     }
+    public class IntPreferenceItem : PreferenceItem<int>
+    {
+        public IntPreferenceItem(string name, int defaultValue, bool userPref, Preferences owner)
+            : base(name, defaultValue, userPref, owner)
+        {
+
+        }
+
+        protected override int Parse(object obj)
+        {
+            return int.Parse((string)obj, CultureInfo.InvariantCulture.NumberFormat);
+        }
+
+        protected override void Save(int val)
+        {
+            _owner.HKCUPreferencesKey.SetValue(Name, val.ToString(CultureInfo.InvariantCulture.NumberFormat), RegistryValueKind.String);
+        }
+
+        public static implicit operator int(IntPreferenceItem pi)
+        {
+            return pi.Value;
+        }
+    }
+
+    public class CarbonUnitPreferenceItem : PreferenceItem<CarbonUnitPreferenceItem.CarbonUnit>
+    {
+        public enum CarbonUnit
+        {
+            lb,
+            kg
+        }
+
+        public CarbonUnitPreferenceItem(string name, CarbonUnit defaultValue, bool userPref, Preferences owner)
+            : base(name, defaultValue, userPref, owner)
+        {
+
+        }
+
+        protected override CarbonUnit Parse(object obj)
+        {
+            return (CarbonUnit)Enum.Parse(typeof(CarbonUnit), (string)obj, true);
+        }
+
+        protected override void Save(CarbonUnit val)
+        {
+            _owner.HKCUPreferencesKey.SetValue(Name, val.ToString(), RegistryValueKind.String);
+        }
+
+        public static implicit operator CarbonUnit(CarbonUnitPreferenceItem pi)
+        {
+            return pi.Value;
+        }
+    }
 }

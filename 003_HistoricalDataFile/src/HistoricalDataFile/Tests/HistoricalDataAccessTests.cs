@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace HistoricalDataFile.Tests
 {
-   public class HistoricalDataAccessTests {
+   public partial class HistoricalDataAccessTests {
       /// <summary>
       /// All four tables live in one folder under the machine-wide application data directory, so
       /// every run shares the same files and DeleteFiles must run before a test that expects an

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NorlaTro.HistoricalDataFile;
+using HistoricalDataFile;
 using PAProgramAccess;
 
 namespace NorlaTro.PACustomControls.ChartConfiguration

@@ -10,6 +10,8 @@ namespace GalviTix.Power
         private static PowerSchemeManager _instance;
         private PowerScheme _active;
 
+        public event MessageHandlers.PowerSchemeEvent PowerSchemeChanged;
+
         public static PowerSchemeManager Instance()
         {
             if (_instance == null)
@@ -30,6 +32,8 @@ namespace GalviTix.Power
         public void SetActivePersonality(PowerScheme scheme)
         {
             _active = scheme;
+            if (PowerSchemeChanged != null)
+                PowerSchemeChanged(scheme);
         }
     }
 }

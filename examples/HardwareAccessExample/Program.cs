@@ -1,0 +1,75 @@
+using System;
+using System.Linq;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
+using System.Threading;
+using System.Windows.Threading;
+using HardwareAccess;
+using PAProgramAccess;
+
+namespace HardwareAccessExample
+{
+    /// <summary>
+    /// Connects to the running service through HardwareAccess, prints what it reports, switches
+    /// the first radio off and on, changes the power scheme and the simulated power source.
+    /// </summary>
+    static class Program
+    {
+        static void Main()
+        {
+            Dispatcher dispatcher = null;
+            ManualResetEvent ready = new ManualResetEvent(false);
+            Thread uiThread = new Thread(() =>
+            {
+                dispatcher = Dispatcher.CurrentDispatcher;
+                ready.Set();
+                Dispatcher.Run();
+            });
+            uiThread.IsBackground = true;
+            uiThread.Start();
+            ready.WaitOne();
+
+            ChannelServices.RegisterChannel(new IpcClientChannel(), false);
+            Hardware hw = Hardware.Create(dispatcher, Hardware.ServicePort.PowerAssistantPort, 10);
+            hw._powerScheme.OnValueUpdated += s => Console.WriteLine("power scheme: " + s);
+            hw._simulatedPowerSource.OnValueUpdated += s => Console.WriteLine("simulated power source: " + s);
+            hw.onAllRadioDevicesUpdated += radios => radios.ForEach(r => Console.WriteLine("radio " + r.DeviceId + " (" + r.FriendlyName + "): " + r.RadioStatus));
+            Wait(() => hw._systemID.Get() != null && hw._batteries.Get() != null);
+
+            Console.WriteLine("system id: " + hw._systemID.Get());
+            Console.Write("batteries: " + Hardware.ToString(hw._batteries.Get()));
+            Console.WriteLine("PMC: " + Hardware.ToString(hw._pmcData.Get()));
+
+            RadioHardware radio = hw.RadioList.FirstOrDefault();
+            if (radio != null)
+            {
+                DeviceStatus start = radio.RadioStatus;
+                Console.WriteLine("switching " + radio.DeviceId + (start == DeviceStatus.ON ? " off" : " on"));
+                hw.EnableRadioDevice(radio.DeviceId, start != DeviceStatus.ON);
+                Wait(() => hw.RadioList.First().RadioStatus != start);
+                Console.WriteLine("switching " + radio.DeviceId + " back");
+                hw.EnableRadioDevice(radio.DeviceId, start == DeviceStatus.ON);
+                Wait(() => hw.RadioList.First().RadioStatus == start);
+            }
+
+            PowerScheme scheme = hw.PowerScheme == PowerScheme.BestPower ? PowerScheme.BestPerformance : PowerScheme.BestPower;
+            Console.WriteLine("setting power scheme " + scheme);
+            hw.SetActivePowerScheme(scheme);
+            Wait(() => hw.PowerScheme == scheme);
+
+            SimulatedPowerSource source = hw._simulatedPowerSource.Get() == SimulatedPowerSource.Ac ? SimulatedPowerSource.Battery : SimulatedPowerSource.Ac;
+            Console.WriteLine("setting simulated power source " + source);
+            hw.SetSimulatedPowerSource(source);
+            Wait(() => hw._simulatedPowerSource.Get() == source);
+            Console.Write("batteries: " + Hardware.ToString(hw._batteries.Get()));
+            Console.WriteLine("on AC: " + hw.OnAC);
+        }
+
+        // The service answers on its own thread, so each change is awaited for up to 5 seconds.
+        static void Wait(Func<bool> done)
+        {
+            for (int i = 0; i < 50 && !done(); i++)
+                Thread.Sleep(100);
+        }
+    }
+}

@@ -1,7 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.Remoting.Channels;
-using System.Runtime.Remoting.Channels.Ipc;
 using System.Threading;
 using System.Windows.Threading;
 using HardwareAccess;
@@ -29,7 +27,6 @@ namespace HardwareAccessExample
             uiThread.Start();
             ready.WaitOne();
 
-            ChannelServices.RegisterChannel(new IpcClientChannel(), false);
             Hardware hw = Hardware.Create(dispatcher, Hardware.ServicePort.PowerAssistantPort, 10);
             hw._powerScheme.OnValueUpdated += s => Console.WriteLine("power scheme: " + s);
             hw._simulatedPowerSource.OnValueUpdated += s => Console.WriteLine("simulated power source: " + s);

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Ipc;
 using System.Threading;
 using System.Windows.Threading;
 using HardwareAccess;
@@ -27,6 +29,9 @@ namespace HardwareAccessExample
             uiThread.Start();
             ready.WaitOne();
 
+            // Under Mono a client channel is otherwise created for the first ipc:// call under the name "unix",
+            // the same name Mono gives the IpcServerChannel that Hardware registers; a named one avoids the clash.
+            ChannelServices.RegisterChannel(new IpcClientChannel(new System.Collections.Hashtable { { "name", "ipc client" } }, null), false);
             Hardware hw = Hardware.Create(dispatcher, Hardware.ServicePort.PowerAssistantPort, 10);
             hw._powerScheme.OnValueUpdated += s => Console.WriteLine("power scheme: " + s);
             hw._simulatedPowerSource.OnValueUpdated += s => Console.WriteLine("simulated power source: " + s);

@@ -33,14 +33,13 @@ namespace HardwareAccessExample
             // the same name Mono gives the IpcServerChannel that Hardware registers; a named one avoids the clash.
             ChannelServices.RegisterChannel(new IpcClientChannel(new System.Collections.Hashtable { { "name", "ipc client" } }, null), false);
             Hardware hw = Hardware.Create(dispatcher, Hardware.ServicePort.PowerAssistantPort, 10);
-            hw._powerScheme.OnValueUpdated += s => Console.WriteLine("power scheme: " + s);
-            hw._simulatedPowerSource.OnValueUpdated += s => Console.WriteLine("simulated power source: " + s);
-            hw.onAllRadioDevicesUpdated += radios => radios.ForEach(r => Console.WriteLine("radio " + r.DeviceId + " (" + r.FriendlyName + "): " + r.RadioStatus));
             Wait(() => hw._systemID.Get() != null && hw._batteries.Get() != null);
 
             Console.WriteLine("system id: " + hw._systemID.Get());
             Console.Write("batteries: " + Hardware.ToString(hw._batteries.Get()));
             Console.WriteLine("PMC: " + Hardware.ToString(hw._pmcData.Get()));
+            Console.WriteLine("power scheme: " + hw.PowerScheme);
+            PrintRadios(hw);
 
             RadioHardware radio = hw.RadioList.FirstOrDefault();
             if (radio != null)
@@ -49,15 +48,18 @@ namespace HardwareAccessExample
                 Console.WriteLine("switching " + radio.DeviceId + (start == DeviceStatus.ON ? " off" : " on"));
                 hw.EnableRadioDevice(radio.DeviceId, start != DeviceStatus.ON);
                 Wait(() => hw.RadioList.First().RadioStatus != start);
+                PrintRadios(hw);
                 Console.WriteLine("switching " + radio.DeviceId + " back");
                 hw.EnableRadioDevice(radio.DeviceId, start == DeviceStatus.ON);
                 Wait(() => hw.RadioList.First().RadioStatus == start);
+                PrintRadios(hw);
             }
 
             PowerScheme scheme = hw.PowerScheme == PowerScheme.BestPower ? PowerScheme.BestPerformance : PowerScheme.BestPower;
             Console.WriteLine("setting power scheme " + scheme);
             hw.SetActivePowerScheme(scheme);
             Wait(() => hw.PowerScheme == scheme);
+            Console.WriteLine("power scheme: " + hw.PowerScheme);
 
             SimulatedPowerSource source = hw._simulatedPowerSource.Get() == SimulatedPowerSource.Ac ? SimulatedPowerSource.Battery : SimulatedPowerSource.Ac;
             Console.WriteLine("setting simulated power source " + source);
@@ -65,6 +67,13 @@ namespace HardwareAccessExample
             Wait(() => hw._simulatedPowerSource.Get() == source);
             Console.Write("batteries: " + Hardware.ToString(hw._batteries.Get()));
             Console.WriteLine("on AC: " + hw.OnAC);
+        }
+
+        // Mono's Dispatcher.Invoke(Delegate, object) is not implemented, so Hardware's events do not fire
+        // here; the values they carry are stored all the same and are read back.
+        static void PrintRadios(Hardware hw)
+        {
+            hw.RadioList.ForEach(r => Console.WriteLine("radio " + r.DeviceId + " (" + r.FriendlyName + "): " + r.RadioStatus));
         }
 
         // The service answers on its own thread, so each change is awaited for up to 5 seconds.

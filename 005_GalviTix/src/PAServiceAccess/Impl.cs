@@ -205,7 +205,7 @@ namespace PAServiceAccess
                     Logger.WriteException(e);
                     lock (_clients)
                     {
-                        _clients.Remove(client);
+                        _clients.RemoveAll(c => ReferenceEquals(c, client));
                     }
                 }
             }

@@ -357,7 +357,7 @@ namespace NorlaTro
 				}
 				catch (InvalidOperationException)	// This crazy LINQ statement might not find the device
 				{
-					App.hardwareLayer.SetErrorFlag(HardwareAccess.ErrorFlag.MismatchOfDatFileAndPowerUsage);
+					App.hardwareLayer.SetErrorFlag(HardwareAccess.ErrorFlag.Device_Missing_From_DAT);
 					LogError(true, "Device not found in the dat file (planName={0} powerSource={1} deviceId={2}).",
 								pu.planName, pu.powerSource, hlCard.First());
 					// Never reached, because LogError(true) throws first.
@@ -369,7 +369,7 @@ namespace NorlaTro
 				{
 					if (!puCard.Radio.Any(puRadio => puRadio.deviceId == hlId))
 					{
-						App.hardwareLayer.SetErrorFlag(HardwareAccess.ErrorFlag.MismatchOfDatFileAndPowerUsage);
+						App.hardwareLayer.SetErrorFlag(HardwareAccess.ErrorFlag.Device_Missing_From_DAT);
 						LogError(true, "Device not found in the dat file (planName={0} powerSource={1} deviceId={2}).",
 									pu.planName, pu.powerSource, hlId);
 					}

@@ -164,5 +164,9 @@ namespace NorlaTro.Properties {
         internal static string USAGE_DETAILS_INVALID_WEEKSPERYEAR {
             get { return ResourceManager.GetString("USAGE_DETAILS_INVALID_WEEKSPERYEAR", resourceCulture); }
         }
+
+        internal static string UNABLE_TO_CONNECT {
+            get { return ResourceManager.GetString("UNABLE_TO_CONNECT", resourceCulture); }
+        }
     }
 }

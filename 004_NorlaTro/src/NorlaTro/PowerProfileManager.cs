@@ -278,21 +278,21 @@ namespace NorlaTro
                 // Booleans are stored as strings ("True"/"False") because ReadBool parses them
                 // with Boolean.Parse; writing them as DWORD would make the cast to string fail on
                 // load.
-                regKey.SetValue(WLANOnKeyName, p.IsWLANOn, RegistryValueKind.String);
-                regKey.SetValue(WWANOnKeyName, p.IsWWANOn, RegistryValueKind.String);
-                regKey.SetValue(WPANOnKeyName, p.IsWPANOn, RegistryValueKind.String);
-                regKey.SetValue(GPSOnKeyName, p.IsGPSOn, RegistryValueKind.String);
-                regKey.SetValue(AeroOnKeyName, p.IsAeroOn, RegistryValueKind.String);
-                regKey.SetValue(ALSOnKeyName, p.IsALSOn, RegistryValueKind.String);
-                regKey.SetValue(IsDefaultKeyName, p.IsDefault, RegistryValueKind.String);
-                regKey.SetValue(CustomProfileKeyName, p.CustomProfile, RegistryValueKind.String); 
+                regKey.SetValue(WLANOnKeyName, p.IsWLANOn.ToString(), RegistryValueKind.String);
+                regKey.SetValue(WWANOnKeyName, p.IsWWANOn.ToString(), RegistryValueKind.String);
+                regKey.SetValue(WPANOnKeyName, p.IsWPANOn.ToString(), RegistryValueKind.String);
+                regKey.SetValue(GPSOnKeyName, p.IsGPSOn.ToString(), RegistryValueKind.String);
+                regKey.SetValue(AeroOnKeyName, p.IsAeroOn.ToString(), RegistryValueKind.String);
+                regKey.SetValue(ALSOnKeyName, p.IsALSOn.ToString(), RegistryValueKind.String);
+                regKey.SetValue(IsDefaultKeyName, p.IsDefault.ToString(), RegistryValueKind.String);
+                regKey.SetValue(CustomProfileKeyName, p.CustomProfile.ToString(), RegistryValueKind.String); 
                 // PowerScheme is the one DWORD value; the load side casts the boxed value straight
                 // to the enum, which works only for a DWORD.
                 regKey.SetValue(PowerSchemeKeyName, (Int32)p.PowerScheme, RegistryValueKind.DWord);
                 // Consumption is written as text in the current culture and read back with
                 // Double.Parse in the current culture, so a culture change between save and load
                 // can misread it.
-                regKey.SetValue(ConsumptionKeyName, p.consumption, RegistryValueKind.String);
+                regKey.SetValue(ConsumptionKeyName, p.consumption.ToString(), RegistryValueKind.String);
             }
             if (raiseChangedEvent)
             {

@@ -6,7 +6,7 @@ using HardwareAccess;
 namespace NorlaTro
 {
     /// <summary>
-    /// Start: loads the DAT file, connects to the service and shows the main window.
+    /// Start: connects to the service, loads the DAT file and shows the main window.
     /// </summary>
     public partial class App : Application
     {

@@ -106,3 +106,41 @@ namespace Tests
       }
    }
 }
+
+namespace Tests
+{
+   public class ServiceStartTests
+   {
+      [Fact]
+      public void DamagedStoreIsRecreatedAndCalibrationRecorded()
+      {
+         string folder = Path.Combine(Path.GetTempPath(), "ServiceStartTests" + Guid.NewGuid().ToString("N"));
+         Directory.CreateDirectory(folder);
+         File.WriteAllText(Path.Combine(folder, "StateChangeTable.his"), "not a historical data file");
+         string ini = Path.Combine(folder, "machine.ini");
+         File.WriteAllLines(ini, File.ReadAllLines(MachineSettings.DefaultPath)
+            .Select(l => l.StartsWith("PmcGain=") ? "PmcGain=1.25" : l.StartsWith("PmcOffset=") ? "PmcOffset=-300" : l));
+         MachineSettings settings = new MachineSettings(ini);
+         ServiceConfig.Load(settings);
+         PowerSchemeManager.Instance().Load(settings);
+
+         PAServiceAccess.Impl service = new PAServiceAccess.Impl(new CurrentConfiguration(settings), folder);
+         try
+         {
+            Assert.NotEmpty(HistoricalDataAccess.Instance.GetHistoricalData(null, null).StateChangeTable);
+            using (BinaryReader calibration = new BinaryReader(File.Open(Path.Combine(folder, "CalibrationDataTable.his"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+               calibration.BaseStream.Seek("HPHDCALI".Length, SeekOrigin.Begin);
+               Assert.Equal(1.25, calibration.ReadDouble());
+               Assert.Equal(-300, calibration.ReadDouble());
+            }
+         }
+         finally
+         {
+            service.Stop();
+            HistoricalDataAccess.Instance.CloseForAppend();
+            Directory.Delete(folder, true);
+         }
+      }
+   }
+}

@@ -11,7 +11,7 @@ namespace HistoricalDataFile {
     /// and the device names are kept in their own tables and found by row.
     /// </summary>
     public class HistoricalDataAccess {
-        public static readonly string DefaultFolder = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\HPPA\Historical Data\";
+        public static readonly string DefaultFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "HPPA", "Historical Data") + Path.DirectorySeparatorChar;
         private static readonly HistoricalDataAccess instance = new HistoricalDataAccess();
 
         private DeviceTableFileManager deviceTableFile = new DeviceTableFileManager();

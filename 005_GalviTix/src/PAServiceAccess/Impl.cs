@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using SyreZa;
 using GalviTix;
 using GalviTix.Power;
@@ -21,11 +22,28 @@ namespace PAServiceAccess
         private readonly HistoricalDataWriter _writer;
         private readonly List<PAProgramAccess.Interface> _clients = new List<PAProgramAccess.Interface>();
         private readonly System.Timers.Timer _sampleTimer;
+        // Client calls run here one after another, after the request that caused them has returned.
+        private Task _callbacks = Task.FromResult(0);
 
         public Impl(CurrentConfiguration config, string historicalDataFolder)
         {
             _config = config;
-            _writer = new HistoricalDataWriter(historicalDataFolder, config, null, 0, null, 0, config.PowerMeter.SampleRate);
+            try
+            {
+                _writer = new HistoricalDataWriter(historicalDataFolder, config, null, 0, null, 0, config.PowerMeter.SampleRate);
+            }
+            catch (HDFileHeaderException e)
+            {
+                Logger.WriteWarning("Historical data files recreated: " + e.Message);
+                HistoricalDataAccess.Instance.CloseForAppend();
+                HistoricalDataAccess.Instance.RecreateFiles();
+                _writer = new HistoricalDataWriter(historicalDataFolder, config, null, 0, null, 0, config.PowerMeter.SampleRate);
+            }
+            PMCCalibrationData calibration = config.PowerMeter.Calibration;
+            if (calibration.IsCalibrated)
+                _writer.WriteCalibrationData(calibration.Gain, calibration.Offset);
+            else
+                _writer.ClearCalibrationData();
             PowerSchemeManager.Instance().PowerSchemeChanged += OnPowerSchemeChanged;
             _sampleTimer = new System.Timers.Timer(config.PowerMeter.SampleRate);
             _sampleTimer.Elapsed += (s, e) => Sample();
@@ -81,9 +99,9 @@ namespace PAServiceAccess
 
         public void SetAeroEnabled(bool enabled)
         {
-            _config.Display.Aero = enabled ? AeroStatus.Enabled : AeroStatus.Disabled;
-            _writer.WriteAeroChange(_config.Display.Aero);
-            Broadcast(c => c.UpdateAeroStatus(_config.Display.Aero));
+            AeroStatus aero = _config.Display.Aero = enabled ? AeroStatus.Enabled : AeroStatus.Disabled;
+            _writer.WriteAeroChange(aero);
+            Broadcast(c => c.UpdateAeroStatus(aero));
         }
 
         public void SetPowerSource(SimulatedPowerSource value)
@@ -137,6 +155,7 @@ namespace PAServiceAccess
         {
             _sampleTimer.Stop();
             Broadcast(c => c.OnServiceStopping());
+            _callbacks.Wait();
         }
 
         private void OnPowerSchemeChanged(PowerScheme newScheme)
@@ -186,8 +205,16 @@ namespace PAServiceAccess
             client.UpdateALSState(_config.GetALSState());
         }
 
-        /// <summary>Calls every client; one that cannot be reached any more is dropped.</summary>
+        /// <summary>Queues a call of every client; one that cannot be reached any more is dropped.</summary>
         private void Broadcast(Action<PAProgramAccess.Interface> call)
+        {
+            lock (_clients)
+            {
+                _callbacks = _callbacks.ContinueWith(t => Call(call));
+            }
+        }
+
+        private void Call(Action<PAProgramAccess.Interface> call)
         {
             List<PAProgramAccess.Interface> clients;
             lock (_clients)

@@ -35,6 +35,7 @@ namespace NorlaTro
             try
             {
                 DatFile.DatFileLoader.Load();
+                DatFileAccess.IsValid(false);
             }
             catch (DatFile.XSDFileNotFoundException ex) { OnDatFileError(ErrorFlag.Bad_XSD_File, ex); }
             catch (DatFile.XSDFileInvalidException ex) { OnDatFileError(ErrorFlag.Bad_XSD_File, ex); }

@@ -165,6 +165,10 @@ namespace NorlaTro.Properties {
             get { return ResourceManager.GetString("USAGE_DETAILS_INVALID_WEEKSPERYEAR", resourceCulture); }
         }
 
+        internal static string USAGE_DETAILS_POWER {
+            get { return ResourceManager.GetString("USAGE_DETAILS_POWER", resourceCulture); }
+        }
+
         internal static string UNABLE_TO_CONNECT {
             get { return ResourceManager.GetString("UNABLE_TO_CONNECT", resourceCulture); }
         }

@@ -120,6 +120,7 @@ namespace NorlaTro.PACustomControls.Pages
                 unitsCarbonItem.Content = NorlaTro.Properties.Resources.USAGE_DETAILS_CARBON;
             
             unitsCurrency.Content = String.Format(NorlaTro.Properties.Resources.USAGE_DETAILS_DOLLARS, App.CurrentRegion.CurrencyNativeName, CultureInfo.CurrentCulture.NumberFormat.CurrencySymbol);
+            unitsPowerItem.Content = NorlaTro.Properties.Resources.USAGE_DETAILS_POWER;
 
             // The combo box item order must match the UsageUnits enum order, because the index is
             // cast directly.

@@ -12,8 +12,8 @@ namespace Graphs
     public partial class LineGraph : UserControl
     {
         /// <summary>
-        /// This same collection becomes the DataContext in the constructor. The layout reads the
-        /// series from it.
+        /// This collection becomes the DataContext in the constructor and whenever Items is set.
+        /// The layout reads the series from it.
         /// </summary>
         ObservableCollection<ItemList> _items = new ObservableCollection<ItemList>();
         public LineGraph()
@@ -42,6 +42,7 @@ namespace Graphs
             set
             {
                 _items = value;
+                this.DataContext = _items;
             }
         }
     }

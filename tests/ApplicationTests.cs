@@ -88,6 +88,11 @@ namespace Tests
          Assert.NotNull(system._disks[0]._fuzzyMatch);
          // Base configuration 9 W, generic SATA disk 1.2 W, two DIMMs of any size 1.5 W each, GPU 2.5 W.
          Assert.Equal(9 + 1.2 + 2 * 1.5 + 2.5, system.GetPowerUsage()._idle, 6);
+
+         // Two of the listed dual-core chips.
+         var twoChips = new SystemInfo.ProcessorInfo { _name = system._processorInfo._name, _numCores = 4, _numSockets = 2 };
+         twoChips.Match(data._models[0]);
+         Assert.Equal(2, twoChips._numSockets);
       }
 
       [Fact]
@@ -112,6 +117,8 @@ namespace Tests
             double[] byDay = ChartCalculator.GetConsumptionByDay(ChartCalculator.RawToKwh, null, null, null);
             Assert.Equal(10 + 7.5 + 10, byDay[(int)day.DayOfWeek], 6);
             Assert.Equal(0, byDay[(int)day.AddDays(1).DayOfWeek]);
+            // A chart starting at 9:00 leaves out the AC hour before it.
+            Assert.Equal(10, ChartCalculator.GetConsumptionByDay(ChartCalculator.RawToKwh, day.AddHours(1), null, null)[(int)day.DayOfWeek], 6);
          }
          finally
          {

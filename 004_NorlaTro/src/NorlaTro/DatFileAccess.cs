@@ -80,7 +80,7 @@ namespace NorlaTro
 			foreach (var systemData in _powerAssistantData.System)
 			{
 				// Items holds mixed content, so only the string items are the system ids
-				var ids = systemData.Items.Where(item => item is string).Select(item => item as string);
+				var ids = (systemData.Items ?? new object[0]).Where(item => item is string).Select(item => item as string);
 				if (ids.Contains(currentSystemId))
 				{
 					return systemData;
@@ -109,9 +109,8 @@ namespace NorlaTro
 		/// <returns>The <code>OperatingSystem</code> element that matches the current system and OS</returns>
 		private DatFile.OperatingSystem GetCurrentOS(bool throwException)
 		{
-			// Pointer size reflects the process bitness, so a 32-bit process on a 64-bit OS
-			// reports 32.
-			int processorVersion = Marshal.SizeOf(typeof(IntPtr)) == 8 ? 64 : 32;              // Size of the operating system (32-bit or 64-bit) used in CPU id
+			// The OS bitness, so a 32-bit process on a 64-bit OS reports 64.
+			int processorVersion = Environment.Is64BitOperatingSystem ? 64 : 32;              // Size of the operating system (32-bit or 64-bit) used in CPU id
 			string version = Environment.OSVersion.Version.Major + "." + Environment.OSVersion.Version.Minor;             // operating system id ex. 6.1
 			// MajorRevision and MinorRevision are the upper and lower 16 bits of Revision; for
 			// service pack 1 this gives "1.0".
@@ -141,9 +140,8 @@ namespace NorlaTro
 			// and throw an exception or continue according to throwException
 			LogError(throwException, "Current OS (processorVersion={0}, version={1}, servicePack={2}) not found in the dat file.",
 					processorVersion, version, servicePack);
-			// First() throws InvalidOperationException if the system has no OperatingSystem items,
-			// and only after the mismatch was logged.
-			return osDefs.First();
+			// Null when the system has no OperatingSystem items.
+			return osDefs.FirstOrDefault();
 		}
 
 		/// <summary>

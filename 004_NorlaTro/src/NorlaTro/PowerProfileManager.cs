@@ -110,6 +110,8 @@ namespace NorlaTro
             {
                 string strKey = string.Format(RegistryKeyTemplate, registryCompany, registryProduct);
 
+                if (HKCUProfilesKey != null)
+                    HKCUProfilesKey.Close();
                 RegistryKey baseKey = Registry.CurrentUser;
 
                 try
@@ -196,6 +198,7 @@ namespace NorlaTro
                     // A profile is added even when some values were missing or unparsable; those
                     // fields keep their PowerProfile defaults.
                     _powerProfiles.Add(p);
+                    currentProfileKey.Close();
                 }
             }
             return true;
@@ -269,11 +272,12 @@ namespace NorlaTro
             // The delete left HKCUProfilesKey pointing at a removed key, so it must be reopened
             // (and recreated) before any subkey is written.
             InitializeBaseRegistryKey(true);
+            // A SecurityException left the key null: nothing can be saved.
+            if (HKCUProfilesKey == null)
+                return false;
 
             foreach (PowerProfile p in _powerProfiles)
             {
-                // If InitializeBaseRegistryKey left the key null (empty company or product, or a
-                // SecurityException), this line throws.
                 RegistryKey regKey = HKCUProfilesKey.CreateSubKey(p.Name);
                 // Booleans are stored as strings ("True"/"False") because ReadBool parses them
                 // with Boolean.Parse; writing them as DWORD would make the cast to string fail on
@@ -293,6 +297,7 @@ namespace NorlaTro
                 // Double.Parse in the current culture, so a culture change between save and load
                 // can misread it.
                 regKey.SetValue(ConsumptionKeyName, p.consumption.ToString(), RegistryValueKind.String);
+                regKey.Close();
             }
             if (raiseChangedEvent)
             {

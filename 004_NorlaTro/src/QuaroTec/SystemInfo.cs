@@ -222,8 +222,8 @@ namespace QuaroTec
 				{
 					// If the listed CPU does not have the same number of cores
 					// as the CPU we detected, then the CPU is probably a
-					// virtual core.
-					_numSockets /= _match._numCores; 
+					// virtual core: count the listed chips in the detected cores.
+					_numSockets = _numCores / _match._numCores; 
 				}
 			}
 		}

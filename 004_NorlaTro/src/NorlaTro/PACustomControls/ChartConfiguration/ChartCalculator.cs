@@ -181,9 +181,10 @@ namespace NorlaTro.PACustomControls.ChartConfiguration
                 return;
 
             // Every calendar day the state change touches is summed into its weekday slot (Sunday
-            // = 0). The whole state change is clipped to that single day each time.
+            // = 0). The whole state change is clipped to that day within the chart range each time.
             for (DateTime date = stateChangeStart.Date; date <= stateChangeEnd.Date; date = date.AddDays(1))
-                consumption[(int)date.DayOfWeek] += GetRawConsumption(stateChange, date, date.AddDays(1), calibrationData);
+                consumption[(int)date.DayOfWeek] += GetRawConsumption(stateChange, date > stateChangeStart ? date : stateChangeStart,
+                    date.AddDays(1) < stateChangeEnd ? date.AddDays(1) : stateChangeEnd, calibrationData);
         }
 
         public static double[] GetConsumptionByDay(double conversionMultiplier, DateTime? chartStart, DateTime? chartEnd, PMCCalibrationData calibrationData)

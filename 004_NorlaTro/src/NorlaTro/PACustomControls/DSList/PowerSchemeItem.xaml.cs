@@ -162,13 +162,14 @@ namespace NorlaTro.PACustomControls.DSList
 
         private void EnabledRadio_Click(object sender, System.Windows.RoutedEventArgs e)
         {
-            // The tooltip is refreshed only when someone listens, because a listener may change
+            // The tooltips are refreshed after any listener, because a listener may change
             // what the time label means.
             if (PowerSchemeChanged != null)
             {
                 PowerSchemeChanged(this);
-                this.RefreshTimeToolTip();
             }
+            this.RefreshRadioToolTip();
+            this.RefreshTimeToolTip();
         }
         #endregion
     }

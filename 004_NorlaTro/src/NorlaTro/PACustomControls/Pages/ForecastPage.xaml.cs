@@ -220,7 +220,7 @@ namespace NorlaTro.PACustomControls.Pages
             {
                 item._shareLabel.Content = "";
             }
-            else if (usage == null)
+            else if (usage == null || totalUsage == null)
             {
                 item._shareLabel.Content = "-";
             }

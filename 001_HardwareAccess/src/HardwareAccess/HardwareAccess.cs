@@ -559,13 +559,13 @@ namespace HardwareAccess
             {
                 if (Utils.GetWindowsVersion() == Utils.WindowsVersion.WINDOWS_XP)
                 {
-                    localSetActivePowerScheme(newScheme);
+                    ret = localSetActivePowerScheme(newScheme);
                 }
                 else
                 {
                     _serviceAccess.SetActivePowerPersonality(newScheme);
+                    ret = true;
                 }
-                ret = true;
             }
             catch (System.Runtime.Remoting.RemotingException)
             {

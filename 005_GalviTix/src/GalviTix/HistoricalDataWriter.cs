@@ -199,7 +199,7 @@ namespace GalviTix
                 StateChange missingInfo = new StateChange(
                     s0AfterLoggedTime,
                     measurements,
-                    SystemState.Sleep,
+                    SystemState.Running,
                     MonitoringState.Off,
                     DataSource.Unknown,
                     PowerSource.Battery,

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
@@ -17,12 +18,20 @@ namespace Graphs.LineGraphHelpers
         {
             // A series added to the collection, or a change of its ItemData (AddItem raises it),
             // redraws all lines, since one series can move the shared scales.
+            // LineGraph.Items can replace the collection, so the old one is let go and the series
+            // already in the new one are watched too.
             DataContextChanged += (sender, e) =>
             {
+                var old = e.OldValue as INotifyCollectionChanged;
+                if (old != null)
+                {
+                    old.CollectionChanged -= OnSeriesChanged;
+                }
                 var series = e.NewValue as INotifyCollectionChanged;
                 if (series != null)
                 {
                     series.CollectionChanged += OnSeriesChanged;
+                    Watch((IEnumerable)series);
                 }
                 InvalidateVisual();
             };
@@ -32,12 +41,17 @@ namespace Graphs.LineGraphHelpers
         {
             if (e.NewItems != null)
             {
-                foreach (ItemList series in e.NewItems)
-                {
-                    series.PropertyChanged += (s, a) => InvalidateVisual();
-                }
+                Watch(e.NewItems);
             }
             InvalidateVisual();
+        }
+
+        private void Watch(IEnumerable allSeries)
+        {
+            foreach (ItemList series in allSeries)
+            {
+                series.PropertyChanged += (s, a) => InvalidateVisual();
+            }
         }
 
         protected override void OnRender(DrawingContext drawingContext)

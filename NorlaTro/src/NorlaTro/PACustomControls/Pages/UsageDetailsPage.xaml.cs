@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using LocalizeExtension;
 using SyreZa;
 using System.Collections.Generic;
 using PAProgramAccess;

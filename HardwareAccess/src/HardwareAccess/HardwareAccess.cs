@@ -113,7 +113,7 @@ namespace HardwareAccess
         }
 
 
-        public static bool _debug991 = false;
+        public static bool _debug = false;
 
         private PAServiceAccess.Interface _serviceAccess;
         private Dispatcher _dispatcher = null;
@@ -205,7 +205,7 @@ namespace HardwareAccess
             _screenBrightness = new ServiceProperty<int?>(_dispatcher);
             _simulatedPowerSource = new ServiceProperty<SimulatedPowerSource>(_dispatcher, SimulatedPowerSource.None);
 
-            if (_debug991)
+            if (_debug)
                 _batteries.OnValueUpdated += (bpi) =>
                 {
                     Logger.WriteInfo("UpdateBatteryPowerInfo " + ToString(bpi));
@@ -500,7 +500,7 @@ namespace HardwareAccess
             {
                 UnsetErrorFlag(ErrorFlag.Travel_Adapter_Plugged);
             }
-            if (_debug991)
+            if (_debug)
             {
                 SyreZa.Logger.WriteInfo("UpdatePMCData " + ToString(value));
             }
@@ -526,29 +526,28 @@ namespace HardwareAccess
         {
             get
             {
-                _powerScheme.Get();
                 return _powerScheme.Get();
             }
         }
 
         private bool localSetActivePowerScheme(PowerScheme newScheme)
         {
-            int powerSchemeGuid;
+            int powerSchemeIndex;
             switch (newScheme)
             {
                 case PowerScheme.DC:
-                    powerSchemeGuid = 1;
+                    powerSchemeIndex = 1;
                     break;
                 case PowerScheme.AC:
-                    powerSchemeGuid = 4;
+                    powerSchemeIndex = 4;
                     break;
                 case PowerScheme.BestPerformance:
-                    powerSchemeGuid = 5;
+                    powerSchemeIndex = 5;
                     break;
                 default:
                     return (false);
             }
-            HardwareAccess.Win32Api.SetActivePowerScheme(powerSchemeGuid);
+            HardwareAccess.Win32Api.SetActivePowerScheme(powerSchemeIndex);
 
             return (true);
         }

@@ -47,7 +47,7 @@ namespace GalviTix
             return Display.ALS;
         }
 
-        public AeroStatus isAeroEnabled()
+        public AeroStatus GetAeroStatus()
         {
             return Display.Aero;
         }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using SyreZa;
-using GalviTix;
 using HistoricalDataFile;
 using PAProgramAccess;
 using System.Timers;
@@ -16,7 +15,7 @@ namespace GalviTix
 
         private List<uint> _bufferedRawPowerSamples = new List<uint>();
         private List<uint> _bufferedRawChargingSamples = new List<uint>();
-        Timer _rawBufferingTimer = new Timer(((1000.0 * 60)));  // buffer 1 minute
+        Timer _rawBufferingTimer = new Timer(1000.0 * 60);  // buffer 1 minute
         RawData _lastNormalSample = new RawData(0, 0, DateTime.Now);
 
 
@@ -32,7 +31,7 @@ namespace GalviTix
             List<string> devices = new List<string>();
             foreach (RadioHardware radio in radios)
             {
-                devices.Add((radio.DeviceId));
+                devices.Add(radio.DeviceId);
             }
             // Every radio is registered before its row id is looked up below, because DeviceTable
             // is indexed by device id.
@@ -103,7 +102,7 @@ namespace GalviTix
                 powerSource,
                 batteryState,
                 ToPowerPlan(GalviTix.Power.PowerSchemeManager.Instance().GetActivePersonality()),
-                ToAero(currentConfig.isAeroEnabled()),
+                ToAero(currentConfig.GetAeroStatus()),
                 (uint)panelPowerMw,
                 ALSState ?? false,
                 devicesMonitored);
@@ -115,7 +114,7 @@ namespace GalviTix
         /// span, any gap after it, and the last running span. Each entry carries one reading with
         /// the given average and a sample time at the end of its span.
         /// </summary>
-        private void AddTheUnmonitoredConsumption(uint? oldS0Sample, int s0SampleCount, uint? oldSxSample, int sxSampleCount, long sampleRate)
+        private void AddTheUnmonitoredConsumption(uint? oldS0Average, int s0SampleCount, uint? oldSxAverage, int sxSampleCount, long sampleRate)
         {
             // determine if there is any unmonitored time between the last historic data saved and now.
             //      the goal of this function is to determine the time & miliwatts during that unmonitored time
@@ -126,7 +125,7 @@ namespace GalviTix
 
             // Without both averages, a single error entry is written at the history end, or now if
             // there is none, and no spans are reconstructed.
-            if (oldS0Sample == null || oldSxSample == null)
+            if (oldS0Average == null || oldSxAverage == null)
             {
                 StateChange missingInfo = new StateChange(
                     lastValidDateTime ?? DateTime.Now,
@@ -150,13 +149,13 @@ namespace GalviTix
             DateTime now = DateTime.Now;
 
             // duration of the last known running period
-            TimeSpan s0Time = new TimeSpan(s0SampleCount * (long)sampleRate * 10000);
+            TimeSpan s0Time = new TimeSpan(s0SampleCount * sampleRate * TimeSpan.TicksPerMillisecond);
 
             // start of the last known running period
             DateTime s0LoggedTime = now - s0Time;
 
             // duration of the last known sleeping period
-            TimeSpan sxTime = new TimeSpan(sxSampleCount * (long)sampleRate * 10000);
+            TimeSpan sxTime = new TimeSpan(sxSampleCount * sampleRate * TimeSpan.TicksPerMillisecond);
 
             // Without an end date from the history, the gap is assumed to start exactly where the
             // sleep and running spans begin, leaving no unmonitored gap between them.
@@ -174,7 +173,7 @@ namespace GalviTix
                 List<RawData> measurements = new List<RawData>();
                 // The sleep entry is stamped with the old sleep average and ends where the gap
                 // begins.
-                measurements.Add(new RawData((uint)oldSxSample, 0, (unmonitoredStartTime + sxTime)));
+                measurements.Add(new RawData((uint)oldSxAverage, 0, (unmonitoredStartTime + sxTime)));
                 StateChange missingInfo = new StateChange(
                     unmonitoredStartTime,
                     measurements,
@@ -218,7 +217,7 @@ namespace GalviTix
                 List<RawData> measurements = new List<RawData>();
                 // The running span is marked as estimated, with the old running average applied
                 // across the whole span.
-                measurements.Add(new RawData((uint)oldS0Sample, 0, (s0LoggedTime + s0Time)));
+                measurements.Add(new RawData((uint)oldS0Average, 0, (s0LoggedTime + s0Time)));
                 StateChange missingInfo = new StateChange(
                     s0LoggedTime,
                     measurements,

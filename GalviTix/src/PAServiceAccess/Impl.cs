@@ -196,7 +196,7 @@ namespace PAServiceAccess
             client.UpdateBatteryPowerInformation(_config.getBatteryInfoWMI());
             client.UpdateSimulatedPowerSource(_config.Battery.Simulated);
             client.UpdatePowerSchemeInformation(PowerSchemeManager.Instance().GetActivePersonality());
-            client.UpdateAeroStatus(_config.isAeroEnabled());
+            client.UpdateAeroStatus(_config.GetAeroStatus());
             client.UpdatePMCCapabilities(_config.PowerMeter.Capabilities);
             client.UpdatePMCCalibrationData(_config.PowerMeter.Calibration);
             client.UpdatePMCData(_config.PowerMeter.Read());

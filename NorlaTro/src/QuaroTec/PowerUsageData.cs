@@ -223,7 +223,7 @@ namespace QuaroTec
 						// Split on commas with no quoting, so a field cannot hold a comma; any row
 						// whose handler throws, including a header row, is skipped.
 						var record = line.Split(',');
-						record = record.Select(@field => @field.Trim()).ToArray();
+						record = record.Select(field => field.Trim()).ToArray();
 						recordHandler(record);
 					}
 					catch (Exception)

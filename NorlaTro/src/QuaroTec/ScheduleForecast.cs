@@ -19,10 +19,10 @@ namespace QuaroTec
 			var dummy = new ScheduleItem(TimeSpan.Zero, PowerState.Wake, "");
 			// The day begins in the state the previous day ended in; an empty schedule borrows the
 			// other one's last item, and with both empty the day is spent awake.
-			var weekendSchedule = weekend.Items.LastOrDefault() ?? weekdays.Items.LastOrDefault() ?? dummy;
-			var weekdaysSchedule = weekdays.Items.LastOrDefault() ?? weekend.Items.LastOrDefault() ?? dummy;
-			var initialWeekendState = weekendSchedule.PowerState;
-			var initialWeekday = weekdaysSchedule.PowerState;
+			var lastWeekendItem = weekend.Items.LastOrDefault() ?? weekdays.Items.LastOrDefault() ?? dummy;
+			var lastWeekdayItem = weekdays.Items.LastOrDefault() ?? weekend.Items.LastOrDefault() ?? dummy;
+			var initialWeekendState = lastWeekendItem.PowerState;
+			var initialWeekdayState = lastWeekdayItem.PowerState;
 
 			// We start from the last day, to make sure we properly initialize from the
 			// last schedule item
@@ -31,11 +31,11 @@ namespace QuaroTec
 			// Compute power usage for each day
 			foreach (DayOfWeek day in Week.DaysEnum)
 			{
-				PowerState initialState = initialWeekday;
-				if (Week.WeekendDays.Contains<DayOfWeek>(prevDay)) initialState = initialWeekendState;
+				PowerState initialState = initialWeekdayState;
+				if (Week.WeekendDays.Contains(prevDay)) initialState = initialWeekendState;
 
 				Schedule daySchedule = weekdays;
-				if (Week.WeekendDays.Contains<DayOfWeek>(day)) daySchedule = weekend;
+				if (Week.WeekendDays.Contains(day)) daySchedule = weekend;
 
 				_dailyWattHours[day] = computeDailyUsage(powerUsage, initialState, daySchedule);
 

@@ -150,8 +150,6 @@ namespace QuaroTec
 
 			public static ProcessorInfo Identify()
 			{
-				ManagementObjectSearcher wmiQuery = SearchWMI("Win32_ComputerSystem");
-
 				ProcessorInfo info = new ProcessorInfo();
 
 				// Retrieve processor name from registry
@@ -164,7 +162,7 @@ namespace QuaroTec
 				info._numSockets = 0;
 
 				// Retrieve clock speed and number of cores from WMI
-				wmiQuery = SearchWMI("Win32_Processor");
+				ManagementObjectSearcher wmiQuery = SearchWMI("Win32_Processor");
 				// Each Win32_Processor instance counts as one socket; cores are summed over all of
 				// them, while the speed kept is the last one read.
 				foreach (ManagementObject wmi in wmiQuery.Get())
@@ -202,7 +200,7 @@ namespace QuaroTec
 					{
 						// With no candidate of the same core count, every processor of the model
 						// is considered.
-						matches = model._processors.Select(p => p);
+						matches = model._processors;
 					}
 
 					int minSpeedDiff = int.MaxValue;
@@ -356,7 +354,7 @@ namespace QuaroTec
 			public int _speed;
 			public PowerUsageData.DIMM _match;
 
-			public static QuaroTec.SystemInfo.MemoryStick[] Identify()
+			public static MemoryStick[] Identify()
 			{
 				List<MemoryStick> dimms = new List<MemoryStick>();
 

@@ -7,12 +7,7 @@ namespace NorlaTro
 {
     public partial class ChartsContainer : Window
     {
-        private Graphs.LineGraphHelpers.ItemList defaultSeries = new Graphs.LineGraphHelpers.ItemList()
-        {
-            ItemColor = System.Windows.Media.Brushes.Red,
-            ItemName = "sal"
-        };
-        System.Random rand1 = new System.Random();
+        System.Random random = new System.Random();
 
         public ChartsContainer()
         {
@@ -34,7 +29,7 @@ namespace NorlaTro
         {
             // Draws 1 to 5 bars with values from 0 to 449, because the upper bound of Next is
             // exclusive.
-            int count = rand1.Next(1, 6);
+            int count = random.Next(1, 6);
             List<Graphs.BarGraph.DataItem> dataItemList = new List<Graphs.BarGraph.DataItem>();
 
             for (int i = 0; i < count; i++)
@@ -45,10 +40,9 @@ namespace NorlaTro
                         "Random " + (i + 1),
                         "Random " + (i + 1),
                         null,
-                        rand1.Next(0, 450),
+                        random.Next(0, 450),
                         null,
-                        randomBrush
-                        ()));
+                        randomBrush()));
             }
 
             bar.DataItems = dataItemList.AsReadOnly();
@@ -65,19 +59,18 @@ namespace NorlaTro
             for (int i = 0; i < count; i++)
             {
                 // Each slice value is between 1 and 98.
-                int dataPoint = rand1.Next(1, 99);
+                int dataPoint = random.Next(1, 99);
                 pie.addItem(false, "Random Value " + i, "Random Value " + i, null, dataPoint, dataPoint.ToString(), null, randomBrush());
             }
         }
 
         public Brush randomBrush()
         {
-            System.Windows.Media.BrushConverter br1 = new System.Windows.Media.BrushConverter();
-            System.Windows.Media.ColorConverter cv1 = new System.Windows.Media.ColorConverter();
+            System.Windows.Media.BrushConverter brushConverter = new System.Windows.Media.BrushConverter();
 
             // Fully opaque, with each channel between 0 and 254. The colour goes through its
             // string form to become a brush.
-            return br1.ConvertFromString(Color.FromArgb(255, (byte)rand1.Next(255), (byte)rand1.Next(255), (byte)rand1.Next(255)).ToString()) as System.Windows.Media.SolidColorBrush;
+            return brushConverter.ConvertFromString(Color.FromArgb(255, (byte)random.Next(255), (byte)random.Next(255), (byte)random.Next(255)).ToString()) as System.Windows.Media.SolidColorBrush;
         }
 
         public void randomLine()

@@ -224,8 +224,8 @@ namespace NorlaTro
 		{
 			// Device ids of this card's radios that are also enabled, e.g. radios {A,B,C} with
 			// enabled {B,X} gives {B}.
-			var ce = card.Radio.Select(radio => radio.deviceId);
-			var targetIds = ce.Intersect(enabledDevices);
+			var cardDeviceIds = card.Radio.Select(radio => radio.deviceId);
+			var targetIds = cardDeviceIds.Intersect(enabledDevices);
 
 			// The match is on deviceNumber, while the enabled list holds deviceId; the set of
 			// radio numbers must equal one CardPowerUsage's Radio set.

@@ -16,7 +16,7 @@ namespace NorlaTro
 			return String.Format("{0}:{1:00}", minutes.Value / 60, minutes.Value % 60);
 		}
 
-		public static void RefreshToogleButtonToolTip(ToggleButton button, string indeterminateToolTip,
+		public static void RefreshToggleButtonToolTip(ToggleButton button, string indeterminateToolTip,
 			string checkedToolTip, string uncheckedToolTip)
 		{
 			if (button.IsChecked == null)

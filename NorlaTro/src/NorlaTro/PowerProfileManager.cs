@@ -322,66 +322,66 @@ namespace NorlaTro
         {
             _powerProfiles.Clear();
 
-            PowerProfile p1 = new PowerProfile();
+            PowerProfile presentation = new PowerProfile();
 
-            p1.IsWLANOn = false;
-            p1.IsWWANOn = false;
-            p1.IsWPANOn = true;
-            p1.IsGPSOn = false;
-            p1.IsAeroOn = false;
-            p1.IsALSOn = false;
-            p1.Name = Properties.Resources.PROFILE_PREDEFINED_PRESENTATION + " " +  Properties.Resources.PROFILE_OFFLINE;
-            p1.CustomProfile = false; 
-            p1.PowerScheme = PowerSchemeEnum.HPOptimized;
-            _powerProfiles.Add(p1);
+            presentation.IsWLANOn = false;
+            presentation.IsWWANOn = false;
+            presentation.IsWPANOn = true;
+            presentation.IsGPSOn = false;
+            presentation.IsAeroOn = false;
+            presentation.IsALSOn = false;
+            presentation.Name = Properties.Resources.PROFILE_PREDEFINED_PRESENTATION + " " +  Properties.Resources.PROFILE_OFFLINE;
+            presentation.CustomProfile = false; 
+            presentation.PowerScheme = PowerSchemeEnum.HPOptimized;
+            _powerProfiles.Add(presentation);
 
-            PowerProfile p2 = new PowerProfile();
-            p2.IsWLANOn = false;
-            p2.IsWWANOn = false;
-            p2.IsWPANOn = false;
-            p2.IsGPSOn = false;
-            p2.IsAeroOn = false;
-            p2.IsALSOn = true;
-            p2.Name = Properties.Resources.PROFILE_PREDEFINED_POWERSAVER + " " + Properties.Resources.PROFILE_OFFLINE;
-            p2.CustomProfile = false;
-            p2.PowerScheme = PowerSchemeEnum.MaxBattery;
-            _powerProfiles.Add(p2);
+            PowerProfile powerSaver = new PowerProfile();
+            powerSaver.IsWLANOn = false;
+            powerSaver.IsWWANOn = false;
+            powerSaver.IsWPANOn = false;
+            powerSaver.IsGPSOn = false;
+            powerSaver.IsAeroOn = false;
+            powerSaver.IsALSOn = true;
+            powerSaver.Name = Properties.Resources.PROFILE_PREDEFINED_POWERSAVER + " " + Properties.Resources.PROFILE_OFFLINE;
+            powerSaver.CustomProfile = false;
+            powerSaver.PowerScheme = PowerSchemeEnum.MaxBattery;
+            _powerProfiles.Add(powerSaver);
 
-            PowerProfile p3 = new PowerProfile();
-            p3.IsWLANOn = true;
-            p3.IsWWANOn = true;
-            p3.IsWPANOn = true;
-            p3.IsGPSOn = true;
-            p3.IsAeroOn = true;
-            p3.IsALSOn = false;
-            p3.Name = Properties.Resources.PROFILE_PREDEFINED_OFFICE;
-            p3.CustomProfile = false;
-            p3.PowerScheme = PowerSchemeEnum.HPOptimized;
-            _powerProfiles.Add(p3);
+            PowerProfile office = new PowerProfile();
+            office.IsWLANOn = true;
+            office.IsWWANOn = true;
+            office.IsWPANOn = true;
+            office.IsGPSOn = true;
+            office.IsAeroOn = true;
+            office.IsALSOn = false;
+            office.Name = Properties.Resources.PROFILE_PREDEFINED_OFFICE;
+            office.CustomProfile = false;
+            office.PowerScheme = PowerSchemeEnum.HPOptimized;
+            _powerProfiles.Add(office);
 
-            PowerProfile p4 = new PowerProfile();
-            p4.IsWLANOn = true;
-            p4.IsWWANOn = true;
-            p4.IsWPANOn = true;
-            p4.IsGPSOn = true;
-            p4.IsAeroOn = true;
-            p4.IsALSOn = false;
-            p4.CustomProfile = false;
-            p4.Name = Properties.Resources.PROFILE_PREDEFINED_HIGHPERFORMANCE;
-            p4.PowerScheme = PowerSchemeEnum.MaxPerformance;
-            _powerProfiles.Add(p4);
+            PowerProfile highPerformance = new PowerProfile();
+            highPerformance.IsWLANOn = true;
+            highPerformance.IsWWANOn = true;
+            highPerformance.IsWPANOn = true;
+            highPerformance.IsGPSOn = true;
+            highPerformance.IsAeroOn = true;
+            highPerformance.IsALSOn = false;
+            highPerformance.CustomProfile = false;
+            highPerformance.Name = Properties.Resources.PROFILE_PREDEFINED_HIGHPERFORMANCE;
+            highPerformance.PowerScheme = PowerSchemeEnum.MaxPerformance;
+            _powerProfiles.Add(highPerformance);
 
-            PowerProfile p5 = new PowerProfile();
-            p5.IsWLANOn = true;
-            p5.IsWWANOn = true;
-            p5.IsWPANOn = false;
-            p5.IsGPSOn = true;
-            p5.IsAeroOn = false;
-            p5.IsALSOn = true;
-            p5.CustomProfile = false;
-            p5.Name = Properties.Resources.PROFILE_PREDEFINED_MOBILE;
-            p5.PowerScheme = PowerSchemeEnum.MaxBattery;
-            _powerProfiles.Add(p5);
+            PowerProfile mobile = new PowerProfile();
+            mobile.IsWLANOn = true;
+            mobile.IsWWANOn = true;
+            mobile.IsWPANOn = false;
+            mobile.IsGPSOn = true;
+            mobile.IsAeroOn = false;
+            mobile.IsALSOn = true;
+            mobile.CustomProfile = false;
+            mobile.Name = Properties.Resources.PROFILE_PREDEFINED_MOBILE;
+            mobile.PowerScheme = PowerSchemeEnum.MaxBattery;
+            _powerProfiles.Add(mobile);
         }
 
         public void AddProfile(PowerProfile p)
@@ -515,10 +515,10 @@ namespace NorlaTro
                     return false;
                 }
 
-                var isDefau = false;
+                var isDefault = false;
                 // Starts at false, so a subkey with no IsDefault value counts as not default.
-                ReadBool(regKey, IsDefaultKeyName, ref isDefau);
-                return isDefau;
+                ReadBool(regKey, IsDefaultKeyName, ref isDefault);
+                return isDefault;
             }
         }
     }

@@ -81,7 +81,7 @@ namespace NorlaTro
 		private void SaveButton_Click(object sender, RoutedEventArgs e)
 		{
 			// Trimming happens before validation, so whitespace-only names count as empty.
-			_powerProfile.Name = ProfileNameComboBox.Text.TrimStart().TrimEnd();
+			_powerProfile.Name = ProfileNameComboBox.Text.Trim();
 			_powerProfile.CustomProfile = true;
 			if (string.IsNullOrEmpty(_powerProfile.Name))
 			{

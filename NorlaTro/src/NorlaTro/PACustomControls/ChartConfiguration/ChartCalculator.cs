@@ -55,7 +55,7 @@ namespace NorlaTro.PACustomControls.ChartConfiguration
             // clip. Disjoint ranges give zero, not a negative span.
             var start = (start2.HasValue && start2 > start1) ? start2.Value : start1;
             var end = (end2.HasValue && end2 < end1) ? end2.Value : end1;
-            return (start > end) ? new TimeSpan(0) : end - start;
+            return (start > end) ? TimeSpan.Zero : end - start;
         }
 
         public static TimeSpan GetLength(StateChange stateChange, DateTime? chartStart, DateTime? chartEnd)
@@ -73,7 +73,7 @@ namespace NorlaTro.PACustomControls.ChartConfiguration
 
         public static TimeSpan GetBatteryChargingLength(StateChange stateChange, DateTime? chartStart, DateTime? chartEnd)
         {
-            var ticks = new TimeSpan(0);
+            var ticks = TimeSpan.Zero;
             // Each sample covers the time from the previous sample, or from StartDate for the
             // first one. That interval counts only if the sample shows charging.
             DateTime lastTime = stateChange.StartDate;

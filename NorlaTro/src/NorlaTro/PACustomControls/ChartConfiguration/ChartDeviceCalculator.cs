@@ -100,7 +100,7 @@ namespace NorlaTro.PACustomControls.ChartConfiguration
             // is ignored.
             try
             {
-                Log1277(getTime, chartStart, chartEnd, historicalData, ret);
+                LogStrangeValues(getTime, chartStart, chartEnd, historicalData, ret);
             }
             catch (Exception)
             {
@@ -126,11 +126,11 @@ namespace NorlaTro.PACustomControls.ChartConfiguration
             }
         }
 
-        private static PowerConsumptionInfo.Card GetPowerUsage(bool getTime, Card profiles, string[] enabledDevices, TimeSpan duration)
+        private static PowerConsumptionInfo.Card GetPowerUsage(bool getTime, Card card, string[] enabledDevices, TimeSpan duration)
         {
-            double consumptionRate = DatFileAccess.GetIdlePowerUsage(profiles, enabledDevices);
+            double consumptionRate = DatFileAccess.GetIdlePowerUsage(card, enabledDevices);
 
-            IEnumerable<string> radios = profiles.Radio.Select(radio => radio.deviceId);
+            IEnumerable<string> radios = card.Radio.Select(radio => radio.deviceId);
 
             return new PowerConsumptionInfo.Card
             {
@@ -400,7 +400,7 @@ namespace NorlaTro.PACustomControls.ChartConfiguration
             }
         }
 
-        private static void Log1277(bool getTime, DateTime? chartStart, DateTime? chartEnd, HistoricalData historicalData, PowerConsumptionInfo ret)
+        private static void LogStrangeValues(bool getTime, DateTime? chartStart, DateTime? chartEnd, HistoricalData historicalData, PowerConsumptionInfo ret)
         {
             if (!getTime || !chartStart.HasValue || !chartEnd.HasValue)
             {
@@ -436,9 +436,9 @@ namespace NorlaTro.PACustomControls.ChartConfiguration
             }
 
             // Logged at most once per process, because the flag is static.
-            if (strangeValues && !logged1277)
+            if (strangeValues && !strangeValuesLogged)
             {
-                logged1277 = true;
+                strangeValuesLogged = true;
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine("MELDANOR01-1277");
                 sb.AppendLine("Now = " + DateTime.Now.ToString("o"));
@@ -525,7 +525,7 @@ namespace NorlaTro.PACustomControls.ChartConfiguration
             }
         }
 
-        private static bool logged1277 = false;
+        private static bool strangeValuesLogged = false;
 
         #endregion
 

@@ -10,7 +10,7 @@ namespace NorlaTro.PACustomControls.DSList
     {
         #region Property PowerSchemeConsumption
 
-        private Nullable<double> _PSIconsumption = null;
+        private Nullable<double> _powerSchemeConsumption = null;
         /// <summary>
         /// A null value shows a centred "-"; other values are rounded to one decimal place, so
         /// 12.345 is shown as 12.3.
@@ -19,12 +19,12 @@ namespace NorlaTro.PACustomControls.DSList
         {
             get
             {
-                return _PSIconsumption;
+                return _powerSchemeConsumption;
             }
 
             set
             {
-                this._PSIconsumption = value;
+                this._powerSchemeConsumption = value;
                 if(value == null)
                 {
                     this.ConsumptionLabel.HorizontalContentAlignment = System.Windows.HorizontalAlignment.Center;
@@ -81,12 +81,12 @@ namespace NorlaTro.PACustomControls.DSList
 
         #region Property PowerSchemeTimeLeft
 
-        private Nullable<int> _PSItime = null;
+        private Nullable<int> _powerSchemeTimeLeft = null;
         public int? PowerSchemeTimeLeft
         {
             get
             {
-                return _PSItime;
+                return _powerSchemeTimeLeft;
             }
             set
             {
@@ -96,7 +96,7 @@ namespace NorlaTro.PACustomControls.DSList
                     value = value * -1;
                 }
 
-                this._PSItime = value;
+                this._powerSchemeTimeLeft = value;
                 // A null time is centred like the "-" placeholder for consumption, and real values
                 // are left-aligned.
                 this.TimeLabel.HorizontalContentAlignment =
@@ -141,7 +141,7 @@ namespace NorlaTro.PACustomControls.DSList
 
         private void RefreshRadioToolTip()
         {
-            MainUtils.RefreshToogleButtonToolTip(
+            MainUtils.RefreshToggleButtonToolTip(
                 EnabledRadio,
                 "",
                 Properties.Resources.DSLIST_RADIO_CHECKED_TOOLTIP,

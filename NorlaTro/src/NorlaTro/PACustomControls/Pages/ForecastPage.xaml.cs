@@ -63,11 +63,11 @@ namespace NorlaTro.PACustomControls.Pages
             onScheduleEvent(PAProgramAccess.ScheduleEvent.UPDATE, null);
 
             // Load the units preference and attach event handlers
-            _costButton.Tag = 0;
-            _powerButton.Tag = 1;
-            _carbonButton.Tag = 2;
+            _costButton.Tag = (int)PreferencesData.UsageUnit.Cost;
+            _powerButton.Tag = (int)PreferencesData.UsageUnit.Power;
+            _carbonButton.Tag = (int)PreferencesData.UsageUnit.Carbon;
             Image[] buttons = new Image[] { _costButton, _powerButton, _carbonButton };
-            int units = ((SyreZa.PreferenceItem<int>)PreferencesData.instance().UsageUnits).Value;
+            int units = PreferencesData.instance().UsageUnits.Value;
             foreach (Image i in buttons)
             {
                 // Only the saved unit stays at full opacity. If the value matches no tag,
@@ -265,7 +265,7 @@ namespace NorlaTro.PACustomControls.Pages
                 _activeButton = b;
                 _activeButton.Opacity = 1;
 
-                ((SyreZa.PreferenceItem<int>)PreferencesData.instance().UsageUnits).Value = (int)b.Tag;
+                PreferencesData.instance().UsageUnits.Value = (int)b.Tag;
                 displayForecast();
             }
         }

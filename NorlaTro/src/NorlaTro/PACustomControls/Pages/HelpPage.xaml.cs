@@ -1,7 +1,6 @@
 using System.Reflection;
 using System.Windows.Controls;
 using System.Windows;
-using NorlaTro;
 
 namespace NorlaTro.PACustomControls.Pages
 {

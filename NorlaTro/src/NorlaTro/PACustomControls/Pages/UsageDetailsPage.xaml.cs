@@ -145,12 +145,12 @@ namespace NorlaTro.PACustomControls.Pages
         private void UpdatePredictions()
         {
             string format;
-            double powerUsageFormat;
-            prefs.GetPowerUsageFormat(out format, out powerUsageFormat);
+            double unitsPerKWh;
+            prefs.GetPowerUsageFormat(out format, out unitsPerKWh);
             // Hours per day is truncated to an int. Only the daily figure is rounded to 2 places
             // and clamped at 0, and week and year scale that rounded value. For example, 0.05 × 8
             // × 0.12 = 0.048 becomes 0.05 a day, 0.25 a week (5 days) and 12.5 a year (50 weeks).
-            double costPerDay = Math.Max(0, Math.Round(_predictedConsumption * (int)prefs.HoursPerDay * powerUsageFormat, 2));
+            double costPerDay = Math.Max(0, Math.Round(_predictedConsumption * (int)prefs.HoursPerDay * unitsPerKWh, 2));
             double costPerWeek = costPerDay * (int)prefs.DaysPerWeek;
             double costPerYear = costPerWeek * (int)prefs.WeeksPerYear;
 
@@ -226,11 +226,11 @@ namespace NorlaTro.PACustomControls.Pages
         /// <param name="msg">The message to be displayed by the dialog</param>
         private void BadValueMessage(String msg)
         {
-            var MsgBox = new PAMessageBox();
-            MsgBox.Owner = Application.Current.MainWindow;
-            MsgBox.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-            MsgBox.SetMessage(msg);
-            MsgBox.ShowDialog();
+            var messageBox = new PAMessageBox();
+            messageBox.Owner = Application.Current.MainWindow;
+            messageBox.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+            messageBox.SetMessage(msg);
+            messageBox.ShowDialog();
         }
 
         private void unitsComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)

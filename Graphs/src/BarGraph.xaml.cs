@@ -201,16 +201,16 @@ namespace Graphs
             diffuseLight.Width = 1.5*barWidth + barHeight;
             diffuseLight.Height = 1.5*barWidth + barHeight;
             diffuseLight.IsHitTestVisible = false;
-            // With width 80 and height 150 the square is 270, so fractionX is 90/270 ≈ 0.33. The
+            // With width 80 and height 150 the square is 270, so fractionY is 90/270 ≈ 0.33. The
             // origin lies 90 down from the square's top, which is 30 below the bar's top.
-            var fractionX = barWidth*1.125/diffuseLight.Height;
+            var fractionY = barWidth*1.125/diffuseLight.Height;
             var brush = new RadialGradientBrush();
-            brush.GradientOrigin = new Point(0.5, fractionX);
+            brush.GradientOrigin = new Point(0.5, fractionY);
             brush.Center = new Point(0.5, 0.5);
             brush.RadiusX = 0.5;
-            brush.RadiusY = 1 - fractionX;
+            brush.RadiusY = 1 - fractionY;
             brush.GradientStops.Add(new GradientStop(Color.FromArgb(0x44, 0xFF, 0xFF, 0xFF), 0));
-            brush.GradientStops.Add(new GradientStop(Color.FromArgb(0x10, 0xFF, 0xFF, 0xFF), 2*fractionX));
+            brush.GradientStops.Add(new GradientStop(Color.FromArgb(0x10, 0xFF, 0xFF, 0xFF), 2*fractionY));
             brush.GradientStops.Add(new GradientStop(Color.FromArgb(0x01, 0xFF, 0xFF, 0xFF), 1));
             diffuseLight.Fill = brush;
             bar.Children.Add(diffuseLight);

@@ -58,19 +58,18 @@ namespace Graphs.PieChartHelpers
             return (String)element.GetValue(PlottedPropertyProperty);
         }
         /// <summary>
-        /// The field name differs from the registered name, and XAML refers to it as
-        /// "PlottedColorProperty". It is also inherited, with a default of "".
+        /// Inherited like PlottedProperty, with a default of "".
         /// </summary>
-        public static readonly DependencyProperty PlottedColorValueProperty =
+        public static readonly DependencyProperty PlottedColorPropertyProperty =
             DependencyProperty.RegisterAttached("PlottedColorProperty", typeof(String), typeof(PieChartLayout),
                 new FrameworkPropertyMetadata("", FrameworkPropertyMetadataOptions.Inherits));
         public static void SetPlottedColorProperty(UIElement element, String value)
         {
-            element.SetValue(PlottedColorValueProperty, value);
+            element.SetValue(PlottedColorPropertyProperty, value);
         }
         public static String GetPlottedColorProperty(UIElement element)
         {
-            return (String)element.GetValue(PlottedColorValueProperty);
+            return (String)element.GetValue(PlottedColorPropertyProperty);
         }
         
         public PieChartLayout()

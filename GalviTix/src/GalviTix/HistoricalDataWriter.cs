@@ -90,7 +90,7 @@ namespace GalviTix
             int? panelBrightnessPercentage = currentConfig.GetPanelBrightnessPercentage();
             // Panel power falls back to 0 mW when the brightness percentage is unknown or cannot
             // be converted.
-            int panelPowerMw = panelBrightnessPercentage.HasValue ? ((PanelBrightnessHelper.ConvertPercentToMW(panelBrightnessPercentage.Value, (int)ServiceConfig.Instance.PanelEfficiencyFactor) ?? 0)) : 0;
+            int panelPowerMw = panelBrightnessPercentage.HasValue ? (PanelBrightnessHelper.ConvertPercentToMW(panelBrightnessPercentage.Value, (int)ServiceConfig.Instance.PanelEfficiencyFactor) ?? 0) : 0;
             bool? ALSState = currentConfig.GetALSState();
 
             currentState = new StateChange(

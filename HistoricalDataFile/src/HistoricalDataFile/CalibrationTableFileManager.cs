@@ -52,7 +52,7 @@ namespace HistoricalDataFile
                     ulong recordCount = (ulong)(fs.Length - HeaderSize) / RecordSize;
                     // Records start right after the header, so the read position must skip it
                     // before the first ReadDouble.
-                    fs.Seek((long)HeaderSize, SeekOrigin.Begin);
+                    fs.Seek(HeaderSize, SeekOrigin.Begin);
 
                     for (ulong i = 0; i < recordCount; i++)
                     {

@@ -453,7 +453,7 @@ namespace NorlaTro
                 {
                     // A custom default is hidden when custom profiles are disallowed. The callback
                     // then gets null, not a fallback profile.
-                    if (p.CustomProfile == true && (bool)PreferencesData.instance().AllowCustomProfiles == false)
+                    if (p.CustomProfile == true && PreferencesData.instance().AllowCustomProfiles == false)
                         return null;
                     else
                         return p;

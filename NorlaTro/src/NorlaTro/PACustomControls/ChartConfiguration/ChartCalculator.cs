@@ -13,14 +13,14 @@ namespace NorlaTro.PACustomControls.ChartConfiguration
         /// the per-kWh preference.
         /// </summary>
         public static double RawToKwh { get { return 1 / 1000000.0; } }
-        public static double RawToMoney { get { return RawToKwh * (double)PreferencesData.instance().CostPerkWh; } }
+        public static double RawToMoney { get { return RawToKwh * PreferencesData.instance().CostPerkWh; } }
         public static double RawToCarbon
         {
             get
             {
                 PreferencesData preferences = PreferencesData.instance();
-                double converter = RawToKwh * (double)preferences.CarbonPerkWh;
-                if ((CarbonUnitPreferenceItem.CarbonUnit) preferences.CarbonUnit == CarbonUnitPreferenceItem.CarbonUnit.kg)
+                double converter = RawToKwh * preferences.CarbonPerkWh;
+                if (preferences.CarbonUnit == CarbonUnitPreferenceItem.CarbonUnit.kg)
                     converter *= preferences.KilogramsPerPound;
                 return converter;
             }

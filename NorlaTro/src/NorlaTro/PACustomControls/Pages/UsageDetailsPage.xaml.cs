@@ -113,7 +113,7 @@ namespace NorlaTro.PACustomControls.Pages
         public void UpdateUI()
         {
             UpdatePredictions();
-            if((CarbonUnitPreferenceItem.CarbonUnit)prefs.CarbonUnit == CarbonUnitPreferenceItem.CarbonUnit.kg)
+            if(prefs.CarbonUnit == CarbonUnitPreferenceItem.CarbonUnit.kg)
                 unitsCarbonItem.Content = NorlaTro.Properties.Resources.USAGE_DETAILS_CARBON_KG;
             else
                 unitsCarbonItem.Content = NorlaTro.Properties.Resources.USAGE_DETAILS_CARBON;
@@ -123,7 +123,7 @@ namespace NorlaTro.PACustomControls.Pages
 
             // The combo box item order must match the UsageUnits enum order, because the index is
             // cast directly.
-            unitsComboBox.SelectedIndex = (int)prefs.UsageUnits;
+            unitsComboBox.SelectedIndex = prefs.UsageUnits;
 
             // A box that has keyboard focus is not overwritten, so a preference change never
             // replaces text the user is typing.
@@ -150,9 +150,9 @@ namespace NorlaTro.PACustomControls.Pages
             // Hours per day is truncated to an int. Only the daily figure is rounded to 2 places
             // and clamped at 0, and week and year scale that rounded value. For example, 0.05 × 8
             // × 0.12 = 0.048 becomes 0.05 a day, 0.25 a week (5 days) and 12.5 a year (50 weeks).
-            double costPerDay = Math.Max(0, Math.Round(_predictedConsumption * (int)prefs.HoursPerDay * unitsPerKWh, 2));
-            double costPerWeek = costPerDay * (int)prefs.DaysPerWeek;
-            double costPerYear = costPerWeek * (int)prefs.WeeksPerYear;
+            double costPerDay = Math.Max(0, Math.Round(_predictedConsumption * prefs.HoursPerDay * unitsPerKWh, 2));
+            double costPerWeek = costPerDay * prefs.DaysPerWeek;
+            double costPerYear = costPerWeek * prefs.WeeksPerYear;
 
             UsageDetailsCostPerDayValueLabel.Content = String.Format(format, costPerDay);
             UsageDetailsCostPerWeekValueLabel.Content = String.Format(format, costPerWeek);
